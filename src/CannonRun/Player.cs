@@ -838,6 +838,7 @@ namespace CannonRun
 
             PersistentData.UpdatePlayTime();
 			PersistentData.ShowedRatingPopup = PersistentData.PlayTime;
+			PersistentData.RatingPopup++;
 			UIManager.ShowNotification("UI/Notification_Rating", -1f, false, ScriptLocalization.Get(RATE_OUR_GAME));
 
 			GoogleAnalyticsV4.instance.LogScreen("RatingScreen");

@@ -183,6 +183,7 @@ namespace GarneRa
 
         public void RestoreTransactions([NotNull] Action<bool> _callback)
         {
+            m_appleExtensions.RestoreTransactions(_callback);
         }
 
         #endregion

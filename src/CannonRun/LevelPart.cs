@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace CannonRun
+{
+    public class LevelPart : MonoBehaviour
+    {
+        public bool IsTutorial;
+    }
+}
