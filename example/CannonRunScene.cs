@@ -163,6 +163,7 @@ namespace Example
         {
             GameObject gameObject = new GameObject(_name);
             gameObject.transform.parent = _parent;
+            gameObject.transform.localPosition = Vector3.zero;
             return gameObject;
         }
 

@@ -8,7 +8,7 @@ namespace CannonRun
     /// </summary>
     public class TrajectoryVisual : MonoBehaviour
     {
-        private const int NUM_POINTS = 60;
+        private const int NUM_POINTS = 120;
 
         public Vector3[] Points = new Vector3[NUM_POINTS];
 
