@@ -44,6 +44,7 @@ namespace Example
             ShopNotification shop = top ? top.GetComponent<ShopNotification>() : null;
             SpecialOfferNotification offer = top ? top.GetComponent<SpecialOfferNotification>() : null;
             DieOrLiveNotification dieOrLive = top ? top.GetComponent<DieOrLiveNotification>() : null;
+            TutorialNotification tutorial = top ? top.GetComponent<TutorialNotification>() : null;
             bool mainMenu = !_game.IsPlaying() && !top;
             switch (_words[0])
             {
@@ -68,8 +69,8 @@ namespace Example
                         return Tap(shop.BackButton, () => { shop.OnButtonPress(); shop.OnClose(); });
                     if (offer)
                         return Tap(offer.ContinueButton, () => { offer.OnButtonPressed(); offer.OnClose(); });
-                    if (top && top.GetComponent<TutorialNotification>())
-                        return Run(top.GetComponent<TutorialNotification>().OnClose);
+                    if (tutorial)
+                        return Run(tutorial.OnClose);
                     if (!top || dieOrLive)
                         return false;
                     top.HideNotification();

@@ -80,8 +80,9 @@ namespace GarneRa
 
         private static string FilePath(string _fileName)
         {
-            Directory.CreateDirectory(Application.persistentDataPath);
-            return Path.Combine(Application.persistentDataPath, _fileName);
+            string folder = Application.persistentDataPath;
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, _fileName);
         }
     }
 }
