@@ -102,11 +102,11 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // Reports to the listener on a later frame, as the store answers.
+        // Reports to the listener a fifth of a second later, as the store answers.
         public static void Initialize(IStoreListener _listener, ConfigurationBuilder _builder)
         {
             Store store = new Store(_listener, _builder.m_products);
-            Engine.Schedule(0, () => _listener.OnInitialized(store, store));
+            Engine.Schedule(0.2f, () => _listener.OnInitialized(store, store));
         }
     }
 

@@ -367,6 +367,14 @@ namespace Tests
             shop.OnClose();
             Assert.Null(Shown<ShopNotification>());
             Assert.Null(Shown<DieOrLiveNotification>());
+
+            // Before the store has answered, a purchase finds no product and leaves the sound on.
+            Engine.Reset();
+            m_game = CannonRunScene.Build();
+            Run(0.1f);
+            UIManager.ShowNotification("UI/Notification_Shop", -1f, false);
+            Assert.Throws<ApplicationException>(() => Shown<ShopNotification>().PurchaseProduct("1"));
+            Assert.Equal(0.4f, Singleton<AudioSystem>.Instance.GetMusicVolume());
         }
 
         [Theory]

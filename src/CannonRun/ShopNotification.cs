@@ -63,7 +63,7 @@ namespace CannonRun
 
             Product product = null;
             // The last product whose id matches wins.
-            for (int i = 0; i < Products.Count; i++)
+            for (int i = 0; Products != null && i < Products.Count; i++)
             {
                 if (Products[i].definition.id == Singleton<InAppPurchasesManager>.Instance.ProductIdsConsumable[m_currentProductId])
                 {
@@ -72,7 +72,12 @@ namespace CannonRun
             }
 
             if (product == null)
+            {
+                // Without the store's product, nothing is submitted, so the volumes come back here.
+                Singleton<AudioSystem>.Instance.SetMusicVolume(m_musicVolume);
+                Singleton<AudioSystem>.Instance.SetSfxVolume(m_sfxVolume);
                 throw new ApplicationException("product is null, this should never happen!");
+            }
             WaitPanel.gameObject.SetActive(true);
             if (!Application.isEditor)
             {
