@@ -73,9 +73,8 @@ namespace CannonRun
 
             if (product == null)
             {
-                // Without the store's product, nothing is submitted, so the volumes come back here.
-                Singleton<AudioSystem>.Instance.SetMusicVolume(m_musicVolume);
-                Singleton<AudioSystem>.Instance.SetSfxVolume(m_sfxVolume);
+                // Without the store's product, nothing is submitted, so the invalid purchase ends here.
+                PurchaseProductDone(null, false);
                 throw new ApplicationException("product is null, this should never happen!");
             }
             WaitPanel.gameObject.SetActive(true);
