@@ -551,7 +551,7 @@ namespace CannonRun
 			// height.
 			CheckForNewMaxHeight1X();
 
-			if (m_numStars >= 3)
+			if (m_numStars >= MAX_STARS)
 			{
                 Singleton<Game>.Instance.PlaylistController.ChangePlaylist("game playlist", true);
 			}

@@ -103,8 +103,8 @@ namespace CannonRun
             if( _success ) 
             {
                 Player playerEnt    = Singleton<Game>.Instance.Player;
-                playerEnt.PersistentData.Hearts += 3;
-                playerEnt.PersistentData.AimHelper += 3;
+                playerEnt.PersistentData.Hearts += Player.STANDARD_REWARDEDAD_HEARTS;
+                playerEnt.PersistentData.AimHelper += Player.STANDARD_REWARDEDAD_AIMS;
                 Singleton<Game>.Instance.Player.Save();
                 GoogleAnalyticsV4.instance.LogEvent("GameEvent", "RewardedVideo Hearts", Singleton<Game>.Instance.GameFsm.GetStateName(), 1L);
                 HeartAnimation uiAnims = Singleton<Game>.Instance.UIContainer.GetComponentInChildren<HeartAnimation>(true);
