@@ -79,12 +79,12 @@ namespace CannonRun
         {
             PersistentPlayerData data = Player.PersistentData;
             if (Player.MaxHeight > data.MaxHeight)
-                data.MaxHeight = (int)(float)Player.MaxHeight;
+                data.MaxHeight = (int)Player.MaxHeight;
             data.Juice += Player.NumBottles;
 
             Player.Save();
             Player.UpdateAchievementsAndLeaderboards();
-            GoogleAnalyticsV4.instance.LogEvent("GameEvent", "EndRun", string.Empty, (long)(float)Player.MaxHeight);
+            GoogleAnalyticsV4.instance.LogEvent("GameEvent", "EndRun", string.Empty, (long)Player.MaxHeight);
 
             GameFsm.SetState((int)FSM.STATES.PRE_GAME);
             Player.StartMainMenu();

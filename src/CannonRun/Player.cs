@@ -260,7 +260,7 @@ namespace CannonRun
 			ResetMultiplier();
             m_ingameHud.StartLevel();
             
-			GoogleAnalyticsV4.instance.LogEvent("GameEvent", "StartLevel", string.Empty, (long)(int)PersistentData.Hearts);
+			GoogleAnalyticsV4.instance.LogEvent("GameEvent", "StartLevel", string.Empty, PersistentData.Hearts);
 			
 			// A player already sitting in a cannon stays there. Otherwise the player is placed in
 			// the start cannon first.
@@ -368,7 +368,7 @@ namespace CannonRun
 				return;
 
 			// Unlocking uses the higher of the current run height and the saved record.
-			float difficulty = Mathf.Max((float)Singleton<Game>.Instance.Player.MaxHeight, (float)(int)Singleton<Game>.Instance.Player.PersistentData.MaxHeight);
+			float difficulty = Mathf.Max(Singleton<Game>.Instance.Player.MaxHeight, Singleton<Game>.Instance.Player.PersistentData.MaxHeight);
 
 			int oldPickupsUnlocked = PickupsUnlocked;
 
@@ -474,10 +474,10 @@ namespace CannonRun
 		{
 			Singleton<AchievementManager>.Instance.ResubmitAllAchievements();
 
-			Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_CHEST_OPENS", (int)PersistentData.AdsWatched);
-            Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_STARTJUMP", (int)PersistentData.MaxHeight1X);
-			Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_LIFETIME", (int)PersistentData.MaxHeight);
-            Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_MOST_PICKUPS", (int)(float)PersistentData.Juice);
+			Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_CHEST_OPENS", PersistentData.AdsWatched);
+            Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_STARTJUMP", PersistentData.MaxHeight1X);
+			Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_LIFETIME", PersistentData.MaxHeight);
+            Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_MOST_PICKUPS", (int)PersistentData.Juice);
 		}
 
 		private void OnTriggerEnter(Collider _collider)
@@ -588,10 +588,10 @@ namespace CannonRun
 		{
 			// The saved record is a whole number. The run value is cut down to an int before it is
 			// stored.
-			if ((int)PersistentData.MaxHeight1X < (float)MaxHeight1X)
+			if (PersistentData.MaxHeight1X < MaxHeight1X)
 			{
-				PersistentData.MaxHeight1X = (int)(float)MaxHeight1X;
-                Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_STARTJUMP", (int)PersistentData.MaxHeight1X);
+				PersistentData.MaxHeight1X = (int)MaxHeight1X;
+                Singleton<LeaderboardManager>.Instance.SubmitScoreToLeaderboard("YOUR_LEADERBOARD_ID_HIGHEST_STARTJUMP", PersistentData.MaxHeight1X);
 			}
 
 			MaxHeight1X = 0f;
@@ -633,8 +633,7 @@ namespace CannonRun
                     ActivateAim();
 			}
 
-			// The explicit int cast is needed because the value is stored obscured.
-			NumBottles = (int)NumBottles + _pickup.Value;
+			NumBottles += _pickup.Value;
 			_pickup.Collect();
 		}
 
@@ -745,7 +744,7 @@ namespace CannonRun
 			if (!m_brokeRecord && PersistentData.MaxHeight > 0 && MaxHeight > PersistentData.MaxHeight)
 			{
 				UIManager.ShowNotification("UI/Notification_Record", 3.0f, true);
-				GoogleAnalyticsV4.instance.LogEvent("GameEvent", "NewRecordAchieved", string.Empty, (long)(int)PersistentData.MaxHeight);
+				GoogleAnalyticsV4.instance.LogEvent("GameEvent", "NewRecordAchieved", string.Empty, PersistentData.MaxHeight);
 				m_brokeRecord = true;
 			}
 		}
@@ -891,7 +890,7 @@ namespace CannonRun
             HelmetOn = false;
         }
         
-        private bool ShowSpecialOffer(System.Action _callback)
+        private bool ShowSpecialOffer(Action _callback)
         {
             Player player = Singleton<Game>.Instance.Player;
 

@@ -208,12 +208,10 @@ namespace CannonRun
                 }
             }
 
-            int index               = 0;
             // PriceTexts must have at least as many entries as Products.
             for (int i = 0; i < Products.Count; i++)
             {
-                PriceTexts[index].text = Products[i].metadata.localizedPriceString;
-                index++;
+                PriceTexts[i].text = Products[i].metadata.localizedPriceString;
             }
         }
 

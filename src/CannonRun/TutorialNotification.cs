@@ -29,8 +29,8 @@ namespace CannonRun
                 return;
             }
 
-            bool gems       = (int)Singleton<Game>.Instance.Player.PersistentData.TutorialPartsPlayed == (int)CannonRun.Game.TUTORIAL_PARTS.GEM;
-            bool general    = (int)Singleton<Game>.Instance.Player.PersistentData.TutorialPartsPlayed == (int)CannonRun.Game.TUTORIAL_PARTS.GEN;
+            bool gems       = Singleton<Game>.Instance.Player.PersistentData.TutorialPartsPlayed == (int)Game.TUTORIAL_PARTS.GEM;
+            bool general    = Singleton<Game>.Instance.Player.PersistentData.TutorialPartsPlayed == (int)Game.TUTORIAL_PARTS.GEN;
             if( gems == false &&
                 general == false )
             {
