@@ -325,14 +325,14 @@ namespace CannonRun
 
         private void SetCameraPosition()
         {
-            Vector3 campos = Camera.main.transform.position;
+            Vector3 oldCamPos = Camera.main.transform.position;
 
             // Resets ProCamera2D and keeps only the camera depth, so the run starts framed at the
             // origin.
             Camera.main.GetComponent<ProCamera2D>().Reset(true);
 
             Vector3 camPos = Vector3.zero;
-            camPos.z = campos.z;
+            camPos.z = oldCamPos.z;
             Camera.main.transform.position = camPos;
 
             Camera.main.transform.DOMoveZ(StartGameCamPos, STANDARD_CAMERA_OFFSET).SetEase(Ease.Linear);
@@ -368,7 +368,7 @@ namespace CannonRun
 				return;
 
 			// Unlocking uses the higher of the current run height and the saved record.
-			float difficulty = Mathf.Max(Singleton<Game>.Instance.Player.MaxHeight, Singleton<Game>.Instance.Player.PersistentData.MaxHeight);
+			float maxHeight = Mathf.Max(Singleton<Game>.Instance.Player.MaxHeight, Singleton<Game>.Instance.Player.PersistentData.MaxHeight);
 
 			int oldPickupsUnlocked = PickupsUnlocked;
 
@@ -376,7 +376,7 @@ namespace CannonRun
 			// the old count stays. For example, Meters 0/50/120 with height 60 give 2.
 			for (int i = 0; i < Pickup.DataList.Count; ++i)
 			{
-				if (difficulty > Pickup.DataList[i].Meter)
+				if (maxHeight > Pickup.DataList[i].Meter)
 					PickupsUnlocked = i + 1;
 			}
 
