@@ -369,7 +369,6 @@ namespace Tests
             Assert.Null(Shown<DieOrLiveNotification>());
 
             // Before the store has answered, a purchase finds no product and leaves the sound on.
-            Engine.Reset();
             m_game = CannonRunScene.Build();
             Run(0.1f);
             UIManager.ShowNotification("UI/Notification_Shop", -1f, false);
